@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+
+namespace IXVEVO.Libraries.Download
+{
+    public class IpListClass
+    {
+        private class IpAddressCounts
+        {
+            public int m_iSuccesses = 0;
+            public int m_iCautions = 0;
+        }
+        private Dictionary<string, IpAddressCounts> m_dictIpAddresses = new Dictionary<string, IpAddressCounts>();
+        private IpAddressCounts m_currentIpAddress = null;
+        public void SetCurrentIpAddress(string strIpAddress)
+        {
+            if (!m_dictIpAddresses.TryGetValue(strIpAddress, out m_currentIpAddress))
+            {
+                m_currentIpAddress = new IpAddressCounts();
+                m_dictIpAddresses.Add(strIpAddress, m_currentIpAddress);
+            }
+        }
+        public void IncIpAddressSuccesses()
+        {
+            if (m_currentIpAddress != null)
+            {
+                m_currentIpAddress.m_iSuccesses++;
+            }
+        }
+        public void IncIpAddressCautions()
+        {
+            if (m_currentIpAddress != null)
+            {
+                m_currentIpAddress.m_iCautions++;
+            }
+        }
+    }
+}
