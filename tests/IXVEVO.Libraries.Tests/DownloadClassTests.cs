@@ -27,6 +27,13 @@ namespace IXVEVO.Libraries.Tests
             return Path.Combine(m_servers.Root, Guid.NewGuid().ToString("N") + strExtension);
         }
 
+        private string LocalFile(string strContent)
+        {
+            string strPath = LocalPath(".exe");
+            File.WriteAllText(strPath, strContent);
+            return strPath;
+        }
+
         private string FtpFile(string strContent)
         {
             string strName = Guid.NewGuid().ToString("N") + ".txt";
@@ -98,8 +105,7 @@ namespace IXVEVO.Libraries.Tests
         [Fact]
         public void FtpDownloadFile_ReplacesTheTarget_FromFtpAndHttp_AndRefusesAnEmptyTarget()
         {
-            string strTarget = LocalPath(".exe");
-            File.WriteAllText(strTarget, "an older and longer file");
+            string strTarget = LocalFile("an older and longer file");
             Assert.True(m_downloadClass.FtpDownloadFile(FtpFile("ftp bytes"), strTarget));
             Assert.Equal("ftp bytes", File.ReadAllText(strTarget));
             File.WriteAllText(Path.Combine(m_servers.HttpRoot, "download.exe"), "http bytes");
@@ -159,8 +165,7 @@ namespace IXVEVO.Libraries.Tests
         [Fact]
         public void FtpUploadFile_PutsTheBytesOnTheServer_AndRefusesAMissingSource()
         {
-            string strSource = LocalPath(".exe");
-            File.WriteAllText(strSource, "uploaded bytes");
+            string strSource = LocalFile("uploaded bytes");
             Assert.True(m_downloadClass.FtpUploadFile(strSource, m_servers.FtpUrl + "up.exe"));
             Assert.Equal("uploaded bytes", File.ReadAllText(Path.Combine(m_servers.FtpPub, "up.exe")));
             Assert.False(m_downloadClass.FtpUploadFile(LocalPath(".exe"), m_servers.FtpUrl + "none.exe"));
@@ -170,8 +175,7 @@ namespace IXVEVO.Libraries.Tests
         [Fact]
         public void FtpUploadFileIfExists_UploadsOnlyALocalFileThatExists()
         {
-            string strSource = LocalPath(".exe");
-            File.WriteAllText(strSource, "uploaded bytes");
+            string strSource = LocalFile("uploaded bytes");
             Assert.True(m_downloadClass.FtpUploadFileIfExists(strSource, m_servers.FtpUrl + "upif.exe"));
             Assert.Equal("uploaded bytes", File.ReadAllText(Path.Combine(m_servers.FtpPub, "upif.exe")));
             Assert.False(m_downloadClass.FtpUploadFileIfExists(LocalPath(".exe"), m_servers.FtpUrl + "noneif.exe"));
