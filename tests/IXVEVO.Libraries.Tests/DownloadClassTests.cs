@@ -46,6 +46,11 @@ namespace IXVEVO.Libraries.Tests
             return File.ReadAllText(m_strLogFilename);
         }
 
+        private int LogLines(string strText)
+        {
+            return File.ReadAllLines(m_strLogFilename).Count(strLine => strLine.Contains(strText));
+        }
+
         [Fact]
         public void FtpFileExists_IsTrueForAFileWithASize_AndHandsHttpUrlsOn()
         {
@@ -55,6 +60,7 @@ namespace IXVEVO.Libraries.Tests
             Assert.False(m_downloadClass.FtpFileExists(FtpFile(""), ref bSuccess));
             Assert.True(bSuccess);
             Assert.False(m_downloadClass.FtpFileExists(m_servers.FtpUrl + "missing.txt", ref bSuccess));
+            Assert.True(bSuccess);
             File.WriteAllText(Path.Combine(m_servers.HttpRoot, "http.txt"), "softpaq");
             Assert.True(m_downloadClass.FtpFileExists(m_servers.HttpUrl + "http.txt", ref bSuccess));
             Assert.Contains("[RoutineIn] HttpFileExists()", Log());
@@ -71,33 +77,37 @@ namespace IXVEVO.Libraries.Tests
             Assert.True(m_downloadClass.HttpFileExists(m_servers.HttpUrl + "folder", ref bSuccess));
             Assert.Contains("may exist", Log());
             Assert.False(m_downloadClass.HttpFileExists(m_servers.HttpUrl + "missing.exe", ref bSuccess));
+            Assert.True(bSuccess);
             Assert.Contains("Status Code: NotFound", Log());
         }
 
         [Fact]
-        public void FtpFileExistsWithRetries_FindsAFileAtOnce_AndGivesUpAfterThreeWaits()
+        public void FtpFileExistsWithRetries_FindsAFileAtOnce_AsksOnceForAMissingOne_AndThreeTimesWhenNoServerAnswers()
         {
             Stopwatch stopwatch = Stopwatch.StartNew();
             Assert.True(m_downloadClass.FtpFileExistsWithRetries(FtpFile("softpaq")));
             Assert.True(stopwatch.Elapsed.TotalSeconds < 10);
-            stopwatch.Restart();
             TimeSpan tsProcessorTime = Process.GetCurrentProcess().TotalProcessorTime;
             Assert.False(m_downloadClass.FtpFileExistsWithRetries(m_servers.FtpUrl + "missing.txt"));
-            Assert.True(stopwatch.Elapsed.TotalSeconds >= 89);
-            // Sleep waits without spinning: SleepForSeconds would otherwise loop for the 90 s
+            Assert.Equal(2, LogLines("[RoutineIn] FtpFileExists()"));
+            Assert.False(m_downloadClass.FtpFileExistsWithRetries(String.Format("ftp://127.0.0.1:{0:d}/pub/sp1.exe", ServerFixture.GetFreePort())));
+            Assert.Equal(5, LogLines("[RoutineIn] FtpFileExists()"));
+            Assert.True(stopwatch.Elapsed.TotalSeconds >= 119);
+            // Sleep waits without spinning: SleepForSeconds would otherwise loop for the 120 s
             Assert.True((Process.GetCurrentProcess().TotalProcessorTime - tsProcessorTime).TotalSeconds < 10);
-            string strLog = Log();
-            Assert.Equal(3, strLog.Split('\n').Count(strLine => strLine.Contains("[RoutineOut] SleepForSeconds()")));
-            Assert.DoesNotContain("[SleepForSeconds()]", strLog);
+            Assert.Equal(4, LogLines("[RoutineOut] SleepForSeconds()"));
+            Assert.DoesNotContain("[SleepForSeconds()]", Log());
         }
 
         [Fact]
-        public void FtpGetFileSize_GivesTheRealSize_AndMinusOneForHttp()
+        public void FtpGetFileSize_GivesTheRealSize_AnswersForAMissingFile_AndMinusOneForHttp()
         {
             bool bSuccess = false;
             long iFileSize;
             Assert.True(m_downloadClass.FtpGetFileSize(FtpFile("0123456789"), ref bSuccess, out iFileSize));
             Assert.Equal(10, iFileSize);
+            Assert.False(m_downloadClass.FtpGetFileSize(m_servers.FtpUrl + "missing.txt", ref bSuccess, out iFileSize));
+            Assert.True(bSuccess);
             Assert.True(m_downloadClass.FtpGetFileSize(m_servers.HttpUrl + "any.exe", ref bSuccess, out iFileSize));
             Assert.Equal(-1, iFileSize);
         }

@@ -67,7 +67,7 @@ namespace IXVEVO.Libraries.Tests
             return process;
         }
 
-        private static int GetFreePort()
+        public static int GetFreePort()
         {
             TcpListener tcpListener = new TcpListener(IPAddress.Loopback, 0);
             tcpListener.Start();

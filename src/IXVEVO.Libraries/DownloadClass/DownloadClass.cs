@@ -313,6 +313,10 @@ namespace IXVEVO.Libraries.Download
                             {
                                 m_logClass.LogException(String.Format("Status Description: {0:s}", ftpWebResponse.StatusDescription));
                             }
+                            if (response.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
+                            {
+                                bWebRequestSuccess = true;
+                            }
                         }
                         catch (Exception e)
                         {
@@ -460,6 +464,11 @@ namespace IXVEVO.Libraries.Download
                             if (httpWebResponse != null)
                             {
                                 m_logClass.LogException(String.Format("Status Description: {0:s}", httpWebResponse.StatusDescription));
+                            }
+                            if ((response.StatusCode == HttpStatusCode.NotFound)
+                               || (response.StatusCode == HttpStatusCode.Gone))
+                            {
+                                bWebRequestSuccess = true;
                             }
                         }
                         catch (Exception e)
@@ -661,6 +670,10 @@ namespace IXVEVO.Libraries.Download
                             if (ftpWebResponse != null)
                             {
                                 m_logClass.LogException(String.Format("Status Description: {0:s}", ftpWebResponse.StatusDescription));
+                            }
+                            if (response.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
+                            {
+                                bWebRequestSuccess = true;
                             }
                         }
                         catch (Exception e)
