@@ -241,7 +241,7 @@ namespace IXVEVO.Libraries.Tests
             bool bSuccess = false;
             m_downloadClass.NumberOfRetries = 2;
             Assert.False(m_downloadClass.FtpFileExists("ftp://softpaq.com.invalid/pub/sp1.exe", ref bSuccess));
-            Assert.Equal(2, File.ReadAllLines(m_strLogFilename).Count(strLine => strLine.Contains("[Exception] [LogServerIPAddresses()]")));
+            Assert.Equal(2, LogLines("[Exception] [LogServerIPAddresses()]"));
             Assert.True(m_downloadClass.FtpFileExists(FtpFile("softpaq"), ref bSuccess));
             Assert.DoesNotContain("[IpStatus]", Log());
         }
