@@ -728,33 +728,33 @@ namespace IXVEVO.Libraries.Download
                     {
                         m_logClass.LogStatus(String.Format("Target: [{0:s}]", strTargetFilename));
                         Uri uriSourceFilename = new Uri(strSourceFilename);
-                        WebClient webCLient = new WebClient();
+                        WebClient webClient = new WebClient();
                         switch (m_eProxyOption)
                         {
                             case eProxyOption.NoProxy:
                                 m_logClass.LogStatus(String.Format("Proxy is set to null"));
-                                webCLient.Proxy = null;
+                                webClient.Proxy = null;
                                 break;
                             case eProxyOption.DefaultProxy:
                                 m_logClass.LogStatus(String.Format("Proxy is set to DefaultWebProxy"));
-                                webCLient.Proxy = WebRequest.DefaultWebProxy;
+                                webClient.Proxy = WebRequest.DefaultWebProxy;
                                 break;
                             case eProxyOption.CustomProxy:
                                 m_logClass.LogStatus(String.Format("Proxy is set to Custom"));
-                                webCLient.Proxy = GetWebProxy();
+                                webClient.Proxy = GetWebProxy();
                                 break;
                         }
                         RequestCachePolicy rcp = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
-                        webCLient.CachePolicy = rcp;
+                        webClient.CachePolicy = rcp;
                         if (m_bUseCredentials)
                         {
-                            webCLient.Credentials = new NetworkCredential(m_strUsername, m_strPassword);
+                            webClient.Credentials = new NetworkCredential(m_strUsername, m_strPassword);
                         }
                         if (File.Exists(strTargetFilename))
                         {
                             File.Delete(strTargetFilename);
                         }
-                        webCLient.DownloadFile(uriSourceFilename, strTargetFilename);
+                        webClient.DownloadFile(uriSourceFilename, strTargetFilename);
                         if (File.Exists(strTargetFilename))
                         {
                             bReturn = true;
@@ -1141,29 +1141,29 @@ namespace IXVEVO.Libraries.Download
                         {
                             m_logClass.LogStatus(String.Format("Target: [{0:s}]", strTargetFilename));
                             Uri uriTargetFilename = new Uri(strTargetFilename);
-                            WebClient webCLient = new WebClient();
+                            WebClient webClient = new WebClient();
                             switch (m_eProxyOption)
                             {
                                 case eProxyOption.NoProxy:
                                     m_logClass.LogStatus(String.Format("Proxy is set to null"));
-                                    webCLient.Proxy = null;
+                                    webClient.Proxy = null;
                                     break;
                                 case eProxyOption.DefaultProxy:
                                     m_logClass.LogStatus(String.Format("Proxy is set to DefaultWebProxy"));
-                                    webCLient.Proxy = WebRequest.DefaultWebProxy;
+                                    webClient.Proxy = WebRequest.DefaultWebProxy;
                                     break;
                                 case eProxyOption.CustomProxy:
                                     m_logClass.LogStatus(String.Format("Proxy is set to Custom"));
-                                    webCLient.Proxy = GetWebProxy();
+                                    webClient.Proxy = GetWebProxy();
                                     break;
                             }
                             RequestCachePolicy rcp = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
-                            webCLient.CachePolicy = rcp;
+                            webClient.CachePolicy = rcp;
                             if (m_bUseCredentials)
                             {
-                                webCLient.Credentials = new NetworkCredential(m_strUsername, m_strPassword);
+                                webClient.Credentials = new NetworkCredential(m_strUsername, m_strPassword);
                             }
-                            webCLient.UploadFile(uriTargetFilename, strSourceFilename);
+                            webClient.UploadFile(uriTargetFilename, strSourceFilename);
                             bReturn = true;
                         }
                         else
