@@ -11,27 +11,27 @@ namespace IXVEVO.Libraries.Download
             public int m_iCautions = 0;
         }
         private Dictionary<string, IpAddressCounts> m_dictIpAddresses = new Dictionary<string, IpAddressCounts>();
-        private IpAddressCounts m_currentIpAddress = null;
+        private IpAddressCounts m_currentIpAddressCounts = null;
         public void SetCurrentIpAddress(string strIpAddress)
         {
-            if (!m_dictIpAddresses.TryGetValue(strIpAddress, out m_currentIpAddress))
+            if (!m_dictIpAddresses.TryGetValue(strIpAddress, out m_currentIpAddressCounts))
             {
-                m_currentIpAddress = new IpAddressCounts();
-                m_dictIpAddresses.Add(strIpAddress, m_currentIpAddress);
+                m_currentIpAddressCounts = new IpAddressCounts();
+                m_dictIpAddresses.Add(strIpAddress, m_currentIpAddressCounts);
             }
         }
         public void IncIpAddressSuccesses()
         {
-            if (m_currentIpAddress != null)
+            if (m_currentIpAddressCounts != null)
             {
-                m_currentIpAddress.m_iSuccesses++;
+                m_currentIpAddressCounts.m_iSuccesses++;
             }
         }
         public void IncIpAddressCautions()
         {
-            if (m_currentIpAddress != null)
+            if (m_currentIpAddressCounts != null)
             {
-                m_currentIpAddress.m_iCautions++;
+                m_currentIpAddressCounts.m_iCautions++;
             }
         }
     }
